@@ -126,7 +126,7 @@ public partial class HitmanAI : Script
     }
 
     // Helper function to create a blip at runtime (for tasks and spawned targets)
-    private void CreateBlipAtRuntime(Vector3 position, BlipSprite sprite, BlipColor color, string label)
+    private void AddMarker(Vector3 position, BlipSprite sprite, BlipColor color, string label)
     {
         Blip blip = World.CreateBlip(position);
         blip.Sprite = sprite;

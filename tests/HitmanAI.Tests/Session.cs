@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using GTA;
+using Xunit;
+
+// The stand-in's world is one state for the process, as the game's is.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Loads the built script through the stand-in exactly as stubs/Game does, plays input lines
+/// between its frames, and reads what it printed and what the script logged.
+/// </summary>
+sealed class Session
+{
+    static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
+    static readonly string LogFile = Path.Combine(Folder, "GTA5HitmanAI", "debuglog", "AIChopperTactics.log");
+    readonly StringWriter output = new StringWriter();
+    readonly long logStart = File.Exists(LogFile) ? new FileInfo(LogFile).Length : 0;
+
+    public readonly GameHost Game = new GameHost();
+
+    public Session(bool realTime = false)
+    {
+        Console.SetOut(output);
+        Game.RealTime = realTime;
+        Game.Load(Folder);
+    }
+
+    public string Output => output.ToString();
+
+    /// <summary>What the script's Log() wrote since this session began.</summary>
+    public string Log
+    {
+        get
+        {
+            using (FileStream file = new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                file.Seek(logStart, SeekOrigin.Begin);
+                return new StreamReader(file).ReadToEnd();
+            }
+        }
+    }
+
+    public Session Play(params string[] lines)
+    {
+        foreach (string line in lines) Assert.True(Game.Execute(line));
+        return this;
+    }
+
+    /// <summary>Holds a key down for 100 ms of game time.</summary>
+    public Session Press(string key) => Play("key " + key + " down", "wait 100", "key " + key + " up");
+
+    /// <summary>The handle of the last entity printed as created with this model.</summary>
+    public int Handle(string model) =>
+        int.Parse(Regex.Matches(Output, @"\] \w+ (\d+) created: " + model + " ").Cast<Match>().Last().Groups[1].Value);
+
+    /// <summary>The index of a printed line's first occurrence at or after a point, or fails.</summary>
+    public int Shows(string text, int from = 0)
+    {
+        int at = Output.IndexOf(text, from, StringComparison.Ordinal);
+        Assert.True(at >= 0, "not shown after " + from + ": " + text + "\n" + Output.Substring(Math.Max(0, Output.Length - 4000)));
+        return at;
+    }
+
+    public static Ped Entity(int handle) => (Ped)Host.Find(handle);
+}
