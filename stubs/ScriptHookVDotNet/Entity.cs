@@ -217,7 +217,7 @@ namespace GTA
         public override string ToString()
         {
             if (names.TryGetValue(Hash, out string name)) return name;
-            return Enum.IsDefined(typeof(VehicleHash), (uint)Hash) ? ((VehicleHash)(uint)Hash).ToString() : Hash.ToString();
+            return Enum.IsDefined(typeof(VehicleHash), (uint)Hash) ? ((VehicleHash)(uint)Hash).ToString() : ((uint)Hash).ToString();
         }
 
         /// <summary>The game's model key: Jenkins' one-at-a-time hash of the lower-case name.</summary>

@@ -56,7 +56,7 @@ namespace GTA
                 {
                     Tick?.Invoke(this, EventArgs.Empty);
                 }
-                catch (Exception e)
+                catch (Exception e) when (!(e is ThreadAbortException))
                 {
                     Host.Print(GetType().Name + " stopped by an exception: " + e);
                     stopped = true;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using GTA;
 using Xunit;
 
 // The stand-in's world is one state for the process, as the game's is.
@@ -52,9 +51,9 @@ sealed class Session
     /// <summary>Holds a key down for 100 ms of game time.</summary>
     public Session Press(string key) => Play("key " + key + " down", "wait 100", "key " + key + " up");
 
-    /// <summary>The handle of the last entity printed as created with this model.</summary>
-    public int Handle(string model) =>
-        int.Parse(Regex.Matches(Output, @"\] \w+ (\d+) created: " + model + " ").Cast<Match>().Last().Groups[1].Value);
+    /// <summary>The number in the first group of the last printed match, such as a handle.</summary>
+    public int Last(string pattern) =>
+        int.Parse(Regex.Matches(Output, pattern).Cast<Match>().Last().Groups[1].Value);
 
     /// <summary>The index of a printed line's first occurrence at or after a point, or fails.</summary>
     public int Shows(string text, int from = 0)
@@ -63,6 +62,4 @@ sealed class Session
         Assert.True(at >= 0, "not shown after " + from + ": " + text + "\n" + Output.Substring(Math.Max(0, Output.Length - 4000)));
         return at;
     }
-
-    public static Ped Entity(int handle) => (Ped)Host.Find(handle);
 }
