@@ -299,10 +299,10 @@ public partial class HitmanAI : Script
 
 	        // Prevent log spam within 100ms
 	        if ((now - lastLogTime).TotalMilliseconds < 100) return;
-	        lastLogTime = now;
 
 	        if (message == lastLoggedMessage) return; // Prevent duplicates
 	        lastLoggedMessage = message; // Store last message
+	        lastLogTime = now;
 
 	        string logDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GTA5HitmanAI/debuglog");
 	        string logFile = Path.Combine(logDirectory, "AIChopperTactics.log");
