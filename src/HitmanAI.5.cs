@@ -424,8 +424,7 @@ public partial class HitmanAI : Script
             }
 
             // Create a new player instance for each sound
-            WindowsMediaPlayer player = (WindowsMediaPlayer)Activator.CreateInstance(
-                Marshal.GetTypeFromCLSID(new Guid("6BF52A52-394A-11D3-B153-00C04F79FAA6")));
+            WindowsMediaPlayer player = new WindowsMediaPlayer();
 
             player.URL = fullPath;
             player.settings.volume = 100; // Force 100% volume

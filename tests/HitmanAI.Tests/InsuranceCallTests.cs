@@ -20,7 +20,7 @@ public class InsuranceCallTests
         ring = game.Shows("frontend sound: Phone_Ring", ring + 1);
         ring = game.Shows("frontend sound: Phone_Ring", ring + 1);
         int call = game.Shows(Call, ring);
-        int monologue = game.Shows("subtitle: Mafia Insurance: Listen up", call);
+        int monologue = game.Shows("subtitle: Mafia Insurance: Listen up", game.Shows("media player play: phonecall.mp3", call));
         monologue = game.Shows("subtitle: That’s my money", monologue);
         monologue = game.Shows("subtitle: Instead, I’m payin’ for somethin’ else—you.", monologue);
         int hit = game.Shows("subtitle: Mafia Insurance: The hit is out. Watch your back.", monologue);
