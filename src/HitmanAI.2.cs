@@ -712,13 +712,12 @@ public partial class HitmanAI : Script
             Log("[HITMAN] Helicopter hover failed: One or more required entities are missing, dead, or pilot is not in the helicopter.");
         }
         
-        // Rappel runs only when the blip exists, which needs debugMode, so without debug mode it
-        // is never reached from here.
+        // The hover-point blip exists only in debug mode; the rappel runs either way.
         if (destinationBlip != null && destinationBlip.Exists())
         {
             destinationBlip.Delete();
             Log("FindStreetFarFromTarget - Removed destination blip.");
-            Rappel();
         }
+        Rappel();
     }
 }
