@@ -339,7 +339,7 @@ public partial class HitmanAI : Script
         // tasks and leaves him standing still.
         RestoreDefaultCamera();
 
-        player.IsInvincible = false;
+        Game.Player.IsInvincible = false;
     }
 
 
