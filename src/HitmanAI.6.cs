@@ -188,7 +188,7 @@ public partial class HitmanAI : Script
 	{
 	    var raycast = World.Raycast(start, end, IntersectFlags.Everything);
 
-	    return raycast.DidHit;
+	    return !raycast.DidHit;
 	}
 	
 	/// <summary>
