@@ -28,7 +28,8 @@ namespace GTA
         internal static readonly Dictionary<int, CameraState> Cameras = new Dictionary<int, CameraState>();
         /// <summary>The last arguments of each native that was only remembered.</summary>
         internal static readonly Dictionary<Hash, object[]> Natives = new Dictionary<Hash, object[]>();
-        internal static readonly Random Random = new Random();
+        /// <summary>The natives' random numbers: the same series in every new world.</summary>
+        internal static Random Random;
         internal static int RenderingCamera;
         internal static int ActiveCamera;
         static int nextHandle;
@@ -49,6 +50,7 @@ namespace GTA
             unannouncedBlips.Clear();
             RenderingCamera = ActiveCamera = 0;
             nextHandle = 1;
+            Random = new Random(1);
             Player = new Player();
             PlayerPed = new Ped(new Model("player_zero"), new Vector3(50f, 50f, GroundZ), 0f);
         }
@@ -82,12 +84,16 @@ namespace GTA
             unannouncedBlips.Add(blip);
         }
 
-        /// <summary>A blip is printed once its creator yields, so that the name it was given shows.</summary>
+        /// <summary>A blip is printed once it is named, or else when its creator yields.</summary>
         internal static void AnnounceBlips()
         {
-            foreach (Blip blip in unannouncedBlips)
+            foreach (Blip blip in unannouncedBlips.ToArray()) AnnounceBlip(blip);
+        }
+
+        internal static void AnnounceBlip(Blip blip)
+        {
+            if (unannouncedBlips.Remove(blip))
                 Print("blip " + blip.Handle + " created: " + blip.Name + (blip.entity != null ? " on " + blip.entity : ""));
-            unannouncedBlips.Clear();
         }
 
         internal static void SetTimeScale(float scale)

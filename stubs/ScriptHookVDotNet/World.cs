@@ -68,6 +68,7 @@ namespace GTA
     public sealed class Blip
     {
         internal readonly Entity entity;
+        string name = "";
         bool deleted;
 
         internal Blip(Entity entity)
@@ -80,7 +81,16 @@ namespace GTA
         public int Handle { get; }
         public BlipSprite Sprite { get; set; }
         public BlipColor Color { get; set; }
-        public string Name { get; set; } = "";
+        public string Name
+        {
+            get => name;
+            set
+            {
+                name = value;
+                Host.AnnounceBlip(this);
+            }
+        }
+
         public float Scale { get; set; } = 1f;
 
         public bool Exists() => !deleted;

@@ -51,9 +51,25 @@ sealed class Session
     /// <summary>Holds a key down for 100 ms of game time.</summary>
     public Session Press(string key) => Play("key " + key + " down", "wait 100", "key " + key + " up");
 
-    /// <summary>The number in the first group of the last printed match, such as a handle.</summary>
+    /// <summary>The number in the first group of the first printed match, such as a handle.</summary>
+    public int First(string pattern) => int.Parse(Regex.Match(Output, pattern).Groups[1].Value);
+
+    /// <summary>The number in the first group of the last printed match.</summary>
     public int Last(string pattern) =>
         int.Parse(Regex.Matches(Output, pattern).Cast<Match>().Last().Groups[1].Value);
+
+    /// <summary>A hit placed by a missed insurance call, then the hitman's arrival and intro played out.</summary>
+    public static Session AfterArrival(params string[] before)
+    {
+        Session game = new Session().Play(before).Play("prop 1171614426 60 60 30");
+        game.Play("damage " + game.Last(@"prop (\d+) created") + " 1 5", "wait 11000", "key I down", "wait 200", "key I up", "wait 20000");
+        game.Shows("rendering the game camera");
+        return game;
+    }
+
+    public int Heli => First(@"vehicle (\d+) created: Maverick");
+    public int Pilot => First(@"ped (\d+) seated in vehicle " + Heli + @" \(Driver\)");
+    public int Hitman => First(@"ped (\d+) seated in vehicle \d+ \(LeftRear\)");
 
     /// <summary>The index of a printed line's first occurrence at or after a point, or fails.</summary>
     public int Shows(string text, int from = 0)
