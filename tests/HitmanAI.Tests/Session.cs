@@ -67,6 +67,16 @@ sealed class Session
         return game;
     }
 
+    /// <summary>After an arrival the hitman bails out beside the player, and is hurt to 300 with an empty car parked on a road.</summary>
+    public static Session HurtAfterBailOut()
+    {
+        Session game = AfterArrival().Play("wait 8000");
+        return game.Play("damage " + game.Heli + " 1 800", "wait 5000", "vehicle Fugitive 0 60 30", "damage " + game.Hitman + " 1 600");
+    }
+
+    /// <summary>In debug mode, NumPad4 spawns a hitman 60 m ahead of the player.</summary>
+    public static Session WithDebugHitman() => new Session().Press("NumPad8").Press("NumPad4").Play("wait 1000");
+
     public int Heli => First(@"vehicle (\d+) created: Maverick");
     public int Pilot => First(@"ped (\d+) seated in vehicle " + Heli + @" \(Driver\)");
     public int Hitman => First(@"ped (\d+) seated in vehicle \d+ \(LeftRear\)");
