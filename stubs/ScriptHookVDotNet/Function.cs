@@ -67,7 +67,7 @@ namespace GTA.Native
                 case Hash.IS_CAM_INTERPOLATING:
                     return false;
                 case Hash.CREATE_CAM:
-                    return Host.CreateCamera(Vector3.Zero, 50f);
+                    return Host.CreateCamera(Vector3.Zero);
                 case Hash.SET_CAM_ACTIVE:
                     if (B(a[1])) Host.ActiveCamera = I(a[0]);
                     else if (Host.ActiveCamera == I(a[0])) Host.ActiveCamera = 0;
@@ -75,9 +75,6 @@ namespace GTA.Native
                 case Hash.RENDER_SCRIPT_CAMS:
                     if (!B(a[0])) Host.SetRenderingCamera(0);
                     else if (Host.Cameras.ContainsKey(Host.ActiveCamera)) Host.SetRenderingCamera(Host.ActiveCamera);
-                    return null;
-                case Hash.SET_CAM_FOV:
-                    if (Host.Cameras.TryGetValue(I(a[0]), out CameraState camera)) camera.Fov = F(a[1]);
                     return null;
                 case Hash.SET_TIME_SCALE:
                     Host.SetTimeScale(F(a[0]));

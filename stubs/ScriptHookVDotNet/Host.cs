@@ -108,10 +108,10 @@ namespace GTA
             RenderingCamera = handle;
         }
 
-        internal static int CreateCamera(Vector3 position, float fov)
+        internal static int CreateCamera(Vector3 position)
         {
             int handle = NewHandle();
-            Cameras[handle] = new CameraState { Position = position, Fov = fov };
+            Cameras[handle] = new CameraState { Position = position };
             Print("camera " + handle + " created");
             return handle;
         }
@@ -137,6 +137,5 @@ namespace GTA
     internal sealed class CameraState
     {
         internal Vector3 Position;
-        internal float Fov;
     }
 }

@@ -34,7 +34,7 @@ namespace GTA
 
         public static Blip CreateBlip(Vector3 position) => new Blip(null);
 
-        public static Camera CreateCamera(Vector3 position, Vector3 rotation, float fov) => new Camera(Host.CreateCamera(position, fov));
+        public static Camera CreateCamera(Vector3 position, Vector3 rotation, float fov) => new Camera(Host.CreateCamera(position));
 
         public static float GetGroundHeight(Vector3 position) => Host.GroundZ;
 
