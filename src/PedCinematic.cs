@@ -14,6 +14,7 @@ public class PedCinematic : Script
     private bool cameraTracking = false;
     private int slowMotionTimer = 0;  // For timing the slow-motion effect
     private int cinematicTimer = 0;   // For tracking when cinematic should end
+    private int trackingStartTime = 0; // Game time the camera's zoom started from
 
     public PedCinematic()
     {
@@ -28,7 +29,7 @@ public class PedCinematic : Script
         {
             UI.Notification.Show("OnTick Running...");
             // Update camera tracking (if enabled)
-            UpdateCameraTracking();
+            if (cameraTracking) UpdateCameraTracking();
 
             // Handle slow-motion for events like shooting or vehicle jumps
             if (slowMotionTimer > 0)
@@ -61,6 +62,8 @@ public class PedCinematic : Script
         // it was.
         if (targetPed == null || !targetPed.Exists()) return;
 
+        // A cinematic that is still running gives up its camera to the new one.
+        if (isCinematicActive && cinematicCamera != null) cinematicCamera.Delete();
         isCinematicActive = true;
         cameraTracking = enableCameraTracking;
         currentTarget = targetPed;
@@ -68,6 +71,7 @@ public class PedCinematic : Script
         // This is null when the ped is on foot.
         targetVehicle = targetPed.CurrentVehicle;  // If they're in a vehicle, track it
         cinematicTimer = duration;  // Start the countdown for cinematic duration
+        trackingStartTime = Game.GameTime;
 
         // Run cinematic animation
         targetPed.Task.PlayAnimation("anim@heists@ornate_bank@hostages@hitman", "hitman_intro", 8.0f, cinematicTimer, AnimationFlags.Loop);
@@ -135,17 +139,17 @@ public class PedCinematic : Script
         float finalZoom = 90.0f;       // Final zoom after 5 seconds
         int zoomDuration = 5000;       // 5 seconds for zoom effect
 
-        // Each call blocks inside this tick for up to 5000 ms of game time, yielding every frame,
-        // then waits 500 ms more, so one OnTick pass spans about 5.5 s.
-        int startTime = Game.GameTime;
+        // Each call, one a tick, moves the camera one step. The zoom is timed from the start of
+        // the cinematic, so it runs once over 5 s and then holds.
+        int startTime = trackingStartTime;
 
         // Smooth transition of camera distance and zoom over 5 seconds
-        while (Game.GameTime - startTime < zoomDuration)
+        if (Game.GameTime - startTime < zoomDuration)
         {
-            // If the ped is gone, the loop stops early, but the 500 ms wait below still runs.
+            // If the ped is gone, the camera is left where it is.
             if (currentTarget == null || !currentTarget.Exists()) // Stop if the ped no longer exists
             {
-                break;
+                return;
             }
 
             // Calculate the time progress (0 to 1 over 5 seconds)
@@ -167,12 +171,7 @@ public class PedCinematic : Script
 
             // Adjust camera zoom over time
             Function.Call(Hash.SET_CAM_FOV, cinematicCamera.Handle, currentZoom);
-
-            Script.Yield();  // Allow the game to render the frame
         }
-
-        Script.Wait(500);  // Wait for half a second before moving to next frame
-
     }
 
 }
