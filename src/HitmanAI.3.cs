@@ -106,9 +106,11 @@ public partial class HitmanAI : GTA.Script
         hitman.Task.RappelFromHelicopter();
         GTA.Script.Wait(2000);
         hitmanHeli.IsPositionFrozen = true;
-        // The loop ends when he is within 2 units of that ground height, or when any of hitman,
-        // pilot or heli is lost. It then returns at once, so the caller goes on to unfreeze.
-        while (hitman != null && hitman.Exists() &&
+        // The loop ends when he is within 2 units of that ground height, when any of hitman,
+        // pilot or heli is lost, or after 30 s. It then returns at once, so the caller goes on to
+        // unfreeze.
+        int timeout = Game.GameTime + 30000;
+        while (Game.GameTime < timeout && hitman != null && hitman.Exists() &&
             !hitman.IsDead && pilot != null && pilot.Exists() &&
             !pilot.IsDead && hitmanHeli != null &&
             hitmanHeli.Exists() && !hitmanHeli.IsDead &&

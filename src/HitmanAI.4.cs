@@ -10,7 +10,7 @@ public partial class HitmanAI : Script
 {
     /// <summary>
     /// Runs synchronously on the script thread and does not return until the pilot is deleted or
-    /// the helicopter or pilot stops existing. The first Wait below also suspends the caller.
+    /// the helicopter or pilot is dead or gone. The first Wait below also suspends the caller.
     /// </summary>
     private void HelicopterRetreatSequence()
     {
@@ -62,7 +62,8 @@ public partial class HitmanAI : Script
         // Delete the pilot once the helicopter is 1000 away from the target
        
 
-            while (hitmanHeli.Exists() && pilot.Exists())
+            // A pilot killed or a helicopter destroyed short of 1000 ends the retreat too.
+            while (hitmanHeli.Exists() && !hitmanHeli.IsDead && pilot.Exists() && !pilot.IsDead)
             {
                 // Distance is measured to targetPos, which was captured before the flight. A
                 // target that moves afterwards does not change the exit point.

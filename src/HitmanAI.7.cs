@@ -21,6 +21,9 @@ public partial class HitmanAI : Script
         // quick succession can pick the same outfit.
         Random random = new Random();
 
+        // The defaults go on first, so the random picks below are what stays.
+        ped.Style.SetDefaultClothes();
+
         // Set random torso
         int torsoMax = Function.Call<int>(Hash.GET_NUMBER_OF_PED_DRAWABLE_VARIATIONS, ped, 3);
         // The drawable is 0 to max-1. The texture is 0 to 4, because Random.Next excludes the
@@ -51,8 +54,6 @@ public partial class HitmanAI : Script
         propMax = Function.Call<int>(Hash.GET_NUMBER_OF_PED_PROP_DRAWABLE_VARIATIONS, ped, 1);
         if (propMax > 0 && random.Next(0, 2) == 0) Function.Call(Hash.SET_PED_PROP_INDEX, ped, 1, random.Next(0, propMax), random.Next(0, 2), true);
 
-        ped.Style.SetDefaultClothes();
-
         Log($"Hitman's outfit successfully changed.", false);
     }
     private void ChangeHitmanAppearance()
@@ -71,11 +72,11 @@ public partial class HitmanAI : Script
         Log($"[Hitman] Changing appearance to {randomModel}", false);
 
         Model newModel = new Model(randomModel);
-        // This waits up to 500 ms for the model to load. The IsInCdImage and IsValid check below
-        // decides whether the swap happens.
+        // This waits up to 500 ms for the model to load. The IsInCdImage, IsValid and IsLoaded
+        // check below decides whether the swap happens.
         newModel.Request(500);
 
-        if (newModel.IsInCdImage && newModel.IsValid)
+        if (newModel.IsInCdImage && newModel.IsValid && newModel.IsLoaded)
         {
             // Preserve Hitman's attributes
             Vector3 hitmanPos = hitman.Position;
@@ -112,6 +113,11 @@ public partial class HitmanAI : Script
             AddHitmanBlipDebug();
 
             hitman.BlockPermanentEvents = blockPermanentEvents;
+            hitman.RelationshipGroup = hitmanRelGroup;
+            hitman.IsInvincible = isInvincible;
+            hitman.CanRagdoll = canRagdoll;
+            hitman.IsFireProof = isFireProof;
+            hitman.CanWrithe = canWrithe;
 
             // Restore vehicle if in one
             if (hitmanVeh != null && hitmanVeh.Exists())
@@ -228,9 +234,8 @@ public partial class HitmanAI : Script
         }
 
         // The destination is recomputed and the heli is re-tasked every 250 ms because the target
-        // keeps moving. The loop ends only on arrival, and it does not check again whether the
-        // entities still exist.
-        while (true)
+        // keeps moving. The loop ends on arrival, or once the pilot, the heli or the target is lost.
+        while (pilot.Exists() && !pilot.IsDead && hitmanHeli.Exists() && !hitmanHeli.IsDead && pedTarget.Exists())
         {
             // Get pedTarget's heading
             float pedHeading = pedTarget.Heading;
@@ -319,8 +324,10 @@ public partial class HitmanAI : Script
             0
         );
 
-        // Wait for arrival
-        while (hitmanHeli.Position.DistanceTo(forwardPosition) > 10.0f)
+        // Wait for arrival, for at most 30 s and while pilot and heli last
+        int timeout = Game.GameTime + 30000;
+        while (pilot.Exists() && !pilot.IsDead && hitmanHeli.Exists() && !hitmanHeli.IsDead && Game.GameTime < timeout &&
+            hitmanHeli.Position.DistanceTo(forwardPosition) > 10.0f)
         {
             Log($"[SmokeArea] Moving... | Distance: {hitmanHeli.Position.DistanceTo(forwardPosition):0.00}m");
             Wait(500);
@@ -403,8 +410,11 @@ public partial class HitmanAI : Script
             0
         );
 
-        // Wait for the helicopter to stabilize at the new location
-        while (hitmanHeli.Position.DistanceTo(hoverPosition) > 5.0f)
+        // Wait for the helicopter to stabilize at the new location, for at most 30 s and while pilot
+        // and heli last
+        int timeout = Game.GameTime + 30000;
+        while (pilot.Exists() && !pilot.IsDead && hitmanHeli.Exists() && !hitmanHeli.IsDead && Game.GameTime < timeout &&
+            hitmanHeli.Position.DistanceTo(hoverPosition) > 5.0f)
         {
             Log($"[SmokeBombArea] Moving... | Distance: {hitmanHeli.Position.DistanceTo(hoverPosition):0.00}m");
             Wait(500);
@@ -574,8 +584,8 @@ public partial class HitmanAI : Script
         // After stopping, just let the hitman leave the car normally
         hitman.Task.LeaveVehicle();
 
-        // Wait until the hitman has exited the vehicle
-        while (hitman.IsInVehicle())
+        // Wait until the hitman has exited the vehicle, or has died in it
+        while (hitman.IsInVehicle() && !hitman.IsDead)
         {
             Wait(250);
         }

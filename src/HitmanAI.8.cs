@@ -35,12 +35,13 @@ public partial class HitmanAI : Script
         hitman.Task.AimAt(headPosition, 3000);
         Wait(1000); // Give hitman time to aim properly
 
-        // Fire until pedTarget is dead
-        while (pedTarget.Exists() && !pedTarget.IsDead)
+        // Fire until pedTarget is dead, or the hitman is lost, which ends the execution
+        while (pedTarget.Exists() && !pedTarget.IsDead && hitman.Exists() && !hitman.IsDead)
         {
             hitman.Task.ShootAt(pedTarget, 2000, FiringPattern.FullAuto);
             Wait(500);
         }
+        if (!hitman.Exists() || hitman.IsDead) return;
 
         Log("[ShotgunExecution] Execution complete.");
 

@@ -445,13 +445,15 @@ public partial class HitmanAI : Script
     }
 
     /// <summary>
-    /// This blocks until the ped is out of the vehicle, with no timeout.
+    /// This waits up to 5 seconds for the ped to get out of the vehicle, and not at all for a dead
+    /// one.
     /// </summary>
     public void ExitVehicle(Ped aPed)
     {
         aPed.Task.LeaveVehicle();
 
-        while (aPed.IsInVehicle())
+        int timeout = Game.GameTime + 5000;
+        while (aPed.IsInVehicle() && !aPed.IsDead && Game.GameTime < timeout)
         {
             Wait(250);
         }
@@ -591,7 +593,7 @@ public partial class HitmanAI : Script
 
         Log("[DriveAroundTownLikePed] Hitman is now driving randomly around town within 200f of pedTarget.");
 
-        while (driver.Exists() && driver.IsInVehicle() && pedTarget.IsInVehicle())
+        while (driver.Exists() && !driver.IsDead && driver.IsInVehicle() && pedTarget.IsInVehicle())
         {
             // A generate a random location within 200 meters of the pedTarget
             Vector3 randomOffset = new Vector3(Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, -200f, 200f),
@@ -604,8 +606,10 @@ public partial class HitmanAI : Script
             // Drive towards the random destination
             driver.Task.DriveTo(vehicle, randomLocation, 60f, (VehicleDrivingFlags)787007, 5f);
 
-            // Wait until near destination (10m radius)
-            while (driver.Position.DistanceTo(randomLocation) > 10f)
+            // Wait until near destination (10m radius), for at most 30 seconds and while he still drives
+            int timeout = Game.GameTime + 30000;
+            while (driver.Exists() && !driver.IsDead && driver.IsInVehicle() && Game.GameTime < timeout &&
+                   driver.Position.DistanceTo(randomLocation) > 10f)
             {
                 Script.Wait(1000);
             }
@@ -813,6 +817,8 @@ public partial class HitmanAI : Script
             pedTarget != null && pedTarget.Exists() && !pedTarget.IsDead &&
             hitman.IsInVehicle() && !hitmanEscaped && !hitModeComplete)
         {
+            // The escape drives the car he sits in, which need not be the one picked above.
+            hitmanVehicle = hitman.CurrentVehicle;
             VehicleEscape();
         }
 
@@ -895,8 +901,8 @@ public partial class HitmanAI : Script
             {
                 Log($"[VehicleEscape] Escape successful! Hitman is now {currentDistance}f away.");
 
-                GenerateRandomOutfit(hitman);
                 ChangeHitmanAppearance();
+                GenerateRandomOutfit(hitman);
                 SetHitmanAttributes();
                 EquipHitman();
 

@@ -204,6 +204,7 @@ namespace GTA
         /// <summary>Any model is valid, in the CD image, and loads at once.</summary>
         public bool IsInCdImage => true;
         public bool IsValid => true;
+        public bool IsLoaded => true;
 
         public bool Request(int timeout) => true;
 

@@ -24,7 +24,7 @@ namespace GTA
         public WeaponCollection Weapons { get; } = new WeaponCollection();
         public PedBoneCollection Bones => new PedBoneCollection(this);
         public Style Style { get; } = new Style();
-        public RelationshipGroup RelationshipGroup { get; }
+        public RelationshipGroup RelationshipGroup { get; set; }
         public int Armor { get; set; }
         public int Accuracy { get; set; }
         public bool CanRagdoll { get; set; } = true;

@@ -43,11 +43,12 @@ public class ChopperTests
     }
 
     [Fact]
-    public void Within_40_m_of_the_target_over_open_ground_the_hitman_rappels()
+    public void Within_40_m_of_the_target_over_open_ground_the_hitman_rappels_and_a_rappel_stalled_in_the_air_is_given_up()
     {
-        Session game = Session.AfterArrival().Play("move 1 50 50 45", "wait 8000");
+        Session game = Session.AfterArrival().Play("move 1 50 50 45");
 
-        game.Shows("ped " + game.Hitman + " task: RappelFromHelicopter");
+        int rappel = game.Until("ped " + game.Hitman + " task: RappelFromHelicopter");
+        game.Play("move " + game.Hitman + " 50 50 60", "wait 35000").Shows("ped " + game.Pilot + " task: StartHeliMission Circle ped 1", rappel);
     }
 
     [Fact]
@@ -72,5 +73,15 @@ public class ChopperTests
         int retreat = game.Shows("ped " + game.Pilot + " task: TASK_HELI_MISSION 9 to", game.Shows("ped " + game.Hitman + " dies"));
         game.Shows("ped " + game.Pilot + " deleted", retreat);
         Assert.True(Host.Find(game.Heli).Position.DistanceTo(new Vector3(50f, 50f, 30f)) >= 1000f);
+    }
+
+    [Fact]
+    public void A_pilot_killed_short_of_1000_m_ends_the_retreat_and_the_contract_is_released()
+    {
+        Session game = Session.AfterArrival().Play("wait 2000");
+        game.Play("damage " + game.Hitman + " 1 2000");
+
+        int retreat = game.Until("ped " + game.Pilot + " task: TASK_HELI_MISSION 9 to");
+        game.Play("move " + game.Heli + " 50 50 100", "damage " + game.Pilot + " 1 500", "wait 3000").Shows("media player stop: entrance.mp3", retreat);
     }
 }

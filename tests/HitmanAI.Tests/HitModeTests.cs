@@ -19,6 +19,17 @@ public class HitModeTests
     }
 
     [Fact]
+    public void A_hitman_killed_during_the_execution_ends_it_and_the_target_lives()
+    {
+        Session game = Session.HurtAfterBailOut().Play("move 1 12 50 30", "wait 8000", "stun 1", "wait 12000");
+        int hitman = Disguised(game);
+        int shotgun = game.Shows("ped " + hitman + " task: ShootAt ped 1 with HeavyShotgun");
+
+        game.Play("damage " + hitman + " 1 2000", "wait 3000").Shows("ped " + game.Pilot + " task: TASK_HELI_MISSION 9 to", shotgun);
+        Assert.True(GTA.Host.Find(1).IsAlive);
+    }
+
+    [Fact]
     public void On_the_road_he_runs_the_target_over_in_slow_motion_then_shoots_and_the_hit_ends()
     {
         Session game = Session.HurtAfterBailOut().Play("move 1 2 50 30", "wait 8000");

@@ -1,5 +1,7 @@
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using GTA;
+using GTA.Native;
 using Xunit;
 
 public class OnFootTests
@@ -49,7 +51,21 @@ public class OnFootTests
         Assert.NotEqual(unchecked((int)0xF161D212), hitman.Model.Hash);
         Assert.True(hitman.Weapons.HasWeapon(WeaponHash.RPG));
         Assert.Equal(900, hitman.Health);
+        Assert.Same(hitman, Host.Natives[Hash.SET_PED_COMPONENT_VARIATION][0]);
         game.Shows("ped " + disguised + " created", game.Shows("ped " + game.Hitman + " deleted", drive));
+    }
+
+    [Fact]
+    public void Seated_in_a_car_while_he_flees_he_escapes_in_that_car()
+    {
+        Session game = Session.WithDebugHitman();
+        int hitman = Hitman(game);
+        game.Play("move 1 50 100 30", "damage " + hitman + " 1 600", "wait 1000", "vehicle Fugitive 50 130 30");
+        int car = game.Last(@"vehicle (\d+) created: Fugitive at X:50 Y:130");
+
+        game.Play("enter " + hitman + " " + car);
+        Assert.True(Task.Run(() => game.Play("wait 3000")).Wait(30000), "the script held the game up");
+        game.Shows("seated in vehicle " + car + " (Driver)", game.Shows("ped " + hitman + " deleted"));
     }
 
     [Fact]

@@ -81,6 +81,13 @@ sealed class Session
     public int Pilot => First(@"ped (\d+) seated in vehicle " + Heli + @" \(Driver\)");
     public int Hitman => First(@"ped (\d+) seated in vehicle \d+ \(LeftRear\)");
 
+    /// <summary>Steps frames until a line is printed, for at most a minute of game time; its index.</summary>
+    public int Until(string text)
+    {
+        for (int frame = 0; frame < 3750 && Output.IndexOf(text, StringComparison.Ordinal) < 0; frame++) Play("wait 16");
+        return Shows(text);
+    }
+
     /// <summary>The index of a printed line's first occurrence at or after a point, or fails.</summary>
     public int Shows(string text, int from = 0)
     {
