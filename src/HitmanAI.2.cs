@@ -81,8 +81,8 @@ public partial class HitmanAI : Script
         Function.Call(Hash.SET_BLOCKING_OF_NON_TEMPORARY_EVENTS, hitman, true);
         hitman.AlwaysKeepTask = true;
         hitman.CanBeTargetted = false;
-        // Config flag 281 and CanBeTargetted are reset at the end of the method. Every return
-        // before the loop leaves them as they are set here.
+        // Config flag 281 and CanBeTargetted are reset at the end of the method, and on the
+        // stranded return below.
         hitman.SetConfigFlag(281, true);
         if (hitmanVehicle == null || !hitmanVehicle.Exists())
         {
@@ -97,6 +97,8 @@ public partial class HitmanAI : Script
                 if (hitmanVehicle == null || !hitmanVehicle.Exists())
                 {
                     Log("[EnterTargetedVehicle] ERROR: Could not find or spawn a vehicle. Hitman is stranded.");
+                    hitman.CanBeTargetted = true;
+                    hitman.SetConfigFlag(281, false);
                     return;
                 }
             }
@@ -154,9 +156,9 @@ public partial class HitmanAI : Script
                 hitman.Task.EnterVehicle(hitmanVehicle, VehicleSeat.Driver, -1, 2.0f);
             }
 
-            // A progress of -1 is read as no running task sequence, and the enter order is given
-            // again.
-            if (!hitman.IsInVehicle() && hitman.TaskSequenceProgress == -1)
+            // With no enter-vehicle task running (task 160), for instance after the launcher shot
+            // above replaced it, the enter order is given again.
+            if (!hitman.IsInVehicle() && !Function.Call<bool>(Hash.GET_IS_TASK_ACTIVE, hitman, 160))
             {
                 Log("[EnterTargetedVehicle] Hitman has no active task");
                 hitman.Task.ClearAll();
@@ -318,7 +320,7 @@ public partial class HitmanAI : Script
                 float distanceFromTarget = hitman.Position.DistanceTo(pedTarget.Position);
                 // Far from the target he gets a spawned car, but the scan below still runs this
                 // pass. If it finds a car, that car is returned and the spawned one is left behind
-                // as a persistent car.
+                // as a persistent car; if not, the spawned car is returned after the loop.
                 if (distanceFromTarget > 400f)
                 {
                     Log("[Hitman] Spawning Car Beside hitman");
@@ -412,6 +414,7 @@ public partial class HitmanAI : Script
 
             Wait(250);
         }
+        if (foundVehicle != null) return foundVehicle;
         Log("[TargetClosestCar] No suitable vehicle found. Exiting search.");
         return null;
     }

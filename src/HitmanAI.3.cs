@@ -689,8 +689,9 @@ public partial class HitmanAI : GTA.Script
             pilot == null || !pilot.Exists() || pilot.IsDead)
         {
             Log("[HITMAN] Helicopter critically failing! Cancelling hover and evacuating.");
-            // EvacuateHelicopter does nothing unless heliEvacCheck is already set, so this alone
-            // may not get the hitman out.
+            // EvacuateHelicopter does nothing unless heliEvacCheck is already set, so it is set
+            // first.
+            heliEvacCheck = true;
             EvacuateHelicopter();
             return;
         }

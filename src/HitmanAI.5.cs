@@ -266,6 +266,7 @@ public partial class HitmanAI : Script
 
         Script.Yield();
     }
+    scaleform.Dispose();
 
     Script.Wait(500);
 }
@@ -356,6 +357,7 @@ public partial class HitmanAI : Script
             // the script for the full duration.
             Wait(10);
         }
+        scaleform.Dispose();
     }
 
     private void RestoreDefaultCamera()
@@ -686,8 +688,8 @@ public partial class HitmanAI : Script
 
         // ✅ Create Cinematic Camera
         Vector3 cinematicPos = targetPed.Position + (targetPed.RightVector * 2f) + new Vector3(0f, 0f, 1f);
-        // This local shadows the cinematicCam field, so CleanupCameras never sees or deletes this
-        // camera.
+        // This local shadows the cinematicCam field, so CleanupCameras never sees this camera; it
+        // is deleted here once the cinematic ends.
         Camera cinematicCam = World.CreateCamera(cinematicPos, new Vector3(0f, 0f, 0f), 50f);
         Function.Call(Hash.RENDER_SCRIPT_CAMS, true, true, 3000, true, false);
         World.RenderingCamera = cinematicCam;
@@ -702,6 +704,7 @@ public partial class HitmanAI : Script
         // ✅ Reset Camera and Time Scale
         Function.Call(Hash.RENDER_SCRIPT_CAMS, false, false, 3000, true, false);
         World.RenderingCamera = null;
+        cinematicCam.Delete();
         Game.TimeScale = 1f;
         isCinematicActive = false;
     }

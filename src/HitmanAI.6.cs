@@ -110,13 +110,12 @@ public partial class HitmanAI : Script
 
 
     /// <summary>
-    /// The orbit radius is passed into the desiredAltitude slot, so 50 becomes the altitude
-    /// argument of the mission rather than a horizontal distance.
+    /// The orbit radius goes into the mission's radius slot, with 30 as the altitude.
     /// </summary>
     void CircleTargetPed()
     {
         float orbitRadius = 50.0f; // Desired distance from the target
-        StartHeliMission(pilot, hitmanHeli, pedTarget, 9, 80f, 30f, orbitRadius, false);
+        StartHeliMission(pilot, hitmanHeli, pedTarget, 9, 80f, orbitRadius, 30f, false);
         hitman.Task.FightAgainst(pedTarget);
     }
 
@@ -617,9 +616,8 @@ public partial class HitmanAI : Script
         {
             foreach (Prop prop in World.GetAllProps())
             {
-                // Compares a model hash to a weapon hash, so a match depends on those two values
-                // coinciding.
-                if (prop.Model.Hash == (int)WeaponHash.StickyBomb && prop.Position.DistanceTo(hitman.Position) < 30f)
+                // A placed sticky bomb is a prop of the w_ex_pe model.
+                if (prop.Model.Hash == new Model("w_ex_pe").Hash && prop.Position.DistanceTo(hitman.Position) < 30f)
                 {
                     bombPosition = prop.Position;
                     AddMarker(bombPosition, BlipSprite.Standard, BlipColor.Red, "World Prop Sticky Bomb");

@@ -669,6 +669,8 @@ public partial class HitmanAI : Script
                     Log($"[Hitman] Driving to {predictedImpactPoint} to ensure impact.");
 
                     hitman.Task.DriveTo(hitmanVehicle, predictedImpactPoint, 100f, (VehicleDrivingFlags)803372, 0.5f);
+                    // A second to pick up speed, so a car that starts from a stop is not read as stuck below.
+                    Script.Wait(1000);
 
                     float distance = hitmanVehicle.Position.DistanceTo(pedTarget.Position);
 

@@ -66,6 +66,9 @@ namespace GTA.Native
                     return true;
                 case Hash.IS_CAM_INTERPOLATING:
                     return false;
+                case Hash.GET_IS_TASK_ACTIVE:
+                    // No task runs on here: entering a vehicle (task 160) seats the ped at once.
+                    return false;
                 case Hash.CREATE_CAM:
                     return Host.CreateCamera(Vector3.Zero);
                 case Hash.SET_CAM_ACTIVE:

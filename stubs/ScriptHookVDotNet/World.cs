@@ -140,7 +140,7 @@ namespace GTA
         public static void StopRendering(bool ease) => Host.SetRenderingCamera(0);
     }
 
-    public sealed class Scaleform
+    public sealed class Scaleform : System.IDisposable
     {
         readonly string name;
 
@@ -153,6 +153,10 @@ namespace GTA
             Host.Print("scaleform " + name + " " + function + "(" + string.Join(", ", arguments) + ")");
 
         public void Render2D()
+        {
+        }
+
+        public void Dispose()
         {
         }
     }
