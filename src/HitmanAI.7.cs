@@ -739,6 +739,8 @@ public partial class HitmanAI : Script
         {
             Log("[ArrestPedTarget] Arrest sequence aborted - hitman or target is no longer valid.");
         }
+        // A target that lives through the arrest is let go, as HandsUp froze it in place
+        if (pedTarget != null && pedTarget.Exists() && !pedTarget.IsDead) pedTarget.IsPositionFrozen = false;
     }
 
     #endregion

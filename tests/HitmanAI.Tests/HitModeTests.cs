@@ -27,6 +27,7 @@ public class HitModeTests
 
         game.Play("damage " + hitman + " 1 2000", "wait 3000").Shows("ped " + game.Pilot + " task: TASK_HELI_MISSION 9 to", shotgun);
         Assert.True(GTA.Host.Find(1).IsAlive);
+        Assert.False(GTA.Host.Find(1).IsPositionFrozen);
     }
 
     [Fact]
