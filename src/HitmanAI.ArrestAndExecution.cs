@@ -9,9 +9,6 @@ using System.Runtime.CompilerServices;
 
 public partial class HitmanAI : Script
 {
-    // ---------------------------
-    // NEW STAGES FOR THE HIT SCENARIO
-    // ---------------------------
     private void ShotgunExecution()
     {
         // Both peds must be alive and present, since every step below issues tasks or natives on

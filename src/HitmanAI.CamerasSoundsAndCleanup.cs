@@ -562,7 +562,7 @@ public partial class HitmanAI : Script
                 continue;
             }
 
-            float distance = hitman.Position.DistanceTo(ped.Position); // ✅ Manual distance check
+            float distance = hitman.Position.DistanceTo(ped.Position); // Manual distance check
 
             // Ensure ped is within range AND in line of sight
             if (distance < closestDistance && Function.Call<bool>(Hash.HAS_ENTITY_CLEAR_LOS_TO_ENTITY, hitman, ped, 17))
@@ -579,7 +579,7 @@ public partial class HitmanAI : Script
     {
         if (hitman == null || !hitman.Exists() || hitman.IsDead) return;
 
-        // ✅ Check if hitman is falling
+        // Check if hitman is falling
         if (hitman.IsInParachuteFreeFall || (hitman.IsInAir && hitman.Velocity.Z < -3f))
         {
             float hitmanHeight = hitman.Position.Z;
@@ -588,23 +588,23 @@ public partial class HitmanAI : Script
             // opening a parachute.
             float fallDistance = hitmanHeight - groundHeight;
 
-            // ✅ Deploy parachute if hitman is high up
+            // Deploy parachute if hitman is high up
             if (fallDistance > 50f)
             {
                 hitmanState = "hitmanFreeFall";
 
-                // ✅ Check if parachute is already open
+                // Check if parachute is already open
                 if (hitman.ParachuteState == ParachuteState.Deploying || hitman.ParachuteState == ParachuteState.Gliding)
                 {
                     return; // Already opening parachute, do nothing
                 }
 
-                EquipHitmanParachute(); // ✅ Ensure hitman has a parachute
+                EquipHitmanParachute(); // Ensure hitman has a parachute
                 Wait(100); // Small delay before deployment
                 Log("[HITMAN] Hitman deploying parachute...");
                 hitman.OpenParachute();
 
-                // ✅ Double-check parachute is deployed within 5 seconds
+                // Double-check parachute is deployed within 5 seconds
                 int timeout = Game.GameTime + 5000;
                 while (Game.GameTime < timeout && hitman.Exists() && !hitman.IsDead)
                 {
@@ -629,7 +629,7 @@ public partial class HitmanAI : Script
 
         Log("[HITMAN] Equipping parachute...");
 
-        // ✅ Give parachute and set it as gadget
+        // Give parachute and set it as gadget
         Function.Call(Hash.GIVE_WEAPON_TO_PED, hitman, (uint)GTA.WeaponHash.Parachute, 1, false, true);
         // Gives the parachute again and sets it as a gadget, because OpenParachute needs one
         // equipped.
@@ -648,13 +648,13 @@ public partial class HitmanAI : Script
 
         Log("[DEBUG] Adding hitman blip...");
 
-        // ✅ Replace existing blip if present
+        // Replace existing blip if present
         if (hitmanBlip != null && hitmanBlip.Exists())
         {
             hitmanBlip.Delete();
         }
 
-        // ✅ Create new hitman blip
+        // Create new hitman blip
         hitmanBlip = hitman.AddBlip();
         hitmanBlip.Sprite = BlipSprite.Enemy;
         hitmanBlip.Color = BlipColor.Yellow2;
@@ -683,10 +683,10 @@ public partial class HitmanAI : Script
 
         isCinematicActive = true;
 
-        // ✅ Apply Slow-Motion Effect
+        // Apply Slow-Motion Effect
         Game.TimeScale = 0.3f;
 
-        // ✅ Create Cinematic Camera
+        // Create Cinematic Camera
         Vector3 cinematicPos = targetPed.Position + (targetPed.RightVector * 2f) + new Vector3(0f, 0f, 1f);
         // This local shadows the cinematicCam field, so CleanupCameras never sees this camera; it
         // is deleted here once the cinematic ends.
@@ -695,13 +695,13 @@ public partial class HitmanAI : Script
         World.RenderingCamera = cinematicCam;
         cinematicCam.PointAt(targetPed.Position + new Vector3(0f, 0f, 1f));
 
-        // ✅ Play death animation
+        // Play death animation
         targetPed.Task.PlayAnimation("combat@death@from_writhe", "death_a", 8.0f, -1, AnimationFlags.Loop);
 
-        // ✅ Keep slow-motion for a few seconds
+        // Keep slow-motion for a few seconds
         Wait(3000);
 
-        // ✅ Reset Camera and Time Scale
+        // Reset Camera and Time Scale
         Function.Call(Hash.RENDER_SCRIPT_CAMS, false, false, 3000, true, false);
         World.RenderingCamera = null;
         cinematicCam.Delete();

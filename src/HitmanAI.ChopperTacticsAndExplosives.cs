@@ -34,7 +34,7 @@ public partial class HitmanAI : Script
         {
             // Healing and repair run every 200 ms tick, so a hitman gains up to 100 HP and 50
             // armor per second, and the heli up to 375 per component per second.
-            HealHitman(); // ✅ Restore Hitman’s health and armor dynamically
+            HealHitman(); // Restore Hitman’s health and armor dynamically
             RepairHitmanHeli(); // Engine, Body, and Tank repairs
             EvacuateCheck();
             
@@ -182,7 +182,6 @@ public partial class HitmanAI : Script
 	}
 
 
-	// New LineOfSight Check
 	bool CheckLineOfSight(Vector3 start, Vector3 end)
 	{
 	    var raycast = World.Raycast(start, end, IntersectFlags.Everything);

@@ -36,7 +36,7 @@ public partial class HitmanAI : Script
             return;
         }
 
-        // ✅ Ensure weapon is WEAPON_MICROSMG
+        // Ensure weapon is WEAPON_MICROSMG
         if (!hitman.Weapons.HasWeapon(WeaponHash.MicroSMG))
         {
             // Gives 999 rounds and equips the weapon in the same call, so the selection check

@@ -230,12 +230,12 @@ public partial class HitmanAI : GTA.Script
             return;
         }
 
-        // Step 1: Clear previous tasks
+        // Clear previous tasks
         pilot.Task.ClearAll();
         // The 100 ms pause lets ClearAll take effect before the new mission is given.
         GTA.Script.Wait(100);
 
-        // Step 2: Assign Landing Task
+        // Assign Landing Task
         Function.Call(Hash.TASK_HELI_MISSION,
             pilot, hitmanHeli, 0, 0,
             landingZone.X, landingZone.Y, landingZone.Z,
@@ -245,7 +245,7 @@ public partial class HitmanAI : GTA.Script
 
         DebugMessageHelp("🚁 Pilot is landing...");
 
-        // Step 3: Slow, Controlled Descent Loop
+        // Slow, Controlled Descent Loop
         while (hitmanHeli != null && hitmanHeli.Exists() && !hitmanHeli.IsDead &&
                hitman != null && hitman.Exists() && !hitman.IsDead &&
                pilot != null && pilot.Exists() && !pilot.IsDead &&
@@ -265,7 +265,7 @@ public partial class HitmanAI : GTA.Script
             }
         }
 
-        // Step 4: Ensure Full Stop at Landing
+        // Ensure Full Stop at Landing
         hitmanHeli.Velocity = Vector3.Zero;
         DebugMessageHelp("✅ Helicopter has landed successfully.");
     }
@@ -571,14 +571,14 @@ public partial class HitmanAI : GTA.Script
 
         Log("[HITMAN] Emergency! Hitman is evacuating!");
 
-        // STEP 1: Clear all current tasks (Prevents AI from resisting exit)
+        // Clear all current tasks (Prevents AI from resisting exit)
         hitman.Task.ClearAll();
         GTA.Script.Wait(500);
 
-        // STEP 2: Issue a forced exit
+        // Issue a forced exit
         hitman.Task.LeaveVehicle();
 
-        // STEP 3: Wait for Hitman to Exit (Timeout: 5s)
+        // Wait for Hitman to Exit (Timeout: 5s)
         int timeout = Game.GameTime + 5000;
         while (hitman.IsInVehicle(hitmanHeli) && Game.GameTime < timeout)
         {
@@ -586,7 +586,7 @@ public partial class HitmanAI : GTA.Script
             GTA.Script.Wait(250);
         }
 
-        // STEP 4: If Hitman is Still Inside, FORCE him out
+        // If Hitman is Still Inside, FORCE him out
         if (hitman.IsInVehicle(hitmanHeli))
         {
             Log("[HITMAN] Hitman stuck inside! Attempting emergency ejection.");
@@ -594,7 +594,7 @@ public partial class HitmanAI : GTA.Script
             GTA.Script.Wait(500);
         }
 
-        // STEP 5: Confirm Exit and Deploy Parachute
+        // Confirm Exit and Deploy Parachute
         if (!hitman.IsInVehicle(hitmanHeli))
         {
             Log("[HITMAN] Hitman successfully evacuated. Deploying parachute...");
@@ -612,33 +612,33 @@ public partial class HitmanAI : GTA.Script
     /// </summary>
     private void CirclePlayerAfterHitmanExit()
     {
-        // 1) Ensure the helicopter exists and is not dead
+        // Ensure the helicopter exists and is not dead
         if (hitmanHeli == null || !hitmanHeli.Exists() || hitmanHeli.IsDead)
         {
             Log("[CirclePlayerAfterHitmanExit] Cannot circle: Helicopter is destroyed.");
             return;
         }
 
-        // 2) Ensure the pilot exists and is not dead
+        // Ensure the pilot exists and is not dead
         if (pilot == null || !pilot.Exists() || pilot.IsDead)
         {
             Log("[CirclePlayerAfterHitmanExit] Cannot circle: Pilot is dead.");
             return;
         }
 
-        // 3) If hitman is still inside the helicopter, skip orbit for now
+        // If hitman is still inside the helicopter, skip orbit for now
         if (hitman != null && hitman.Exists() && hitman.IsInVehicle(hitmanHeli))
         {
             Log("[CirclePlayerAfterHitmanExit] Hitman is still in the helicopter. No need to circle.");
             return;
         }
 
-        // 4) (Optional) Let the pilot be affected by “panic” events from gunfire
+        // Let the pilot be affected by “panic” events from gunfire
         pilot.BlockPermanentEvents = false;
 
         Log("[CirclePlayerAfterHitmanExit] Hitman has exited! Circling player at 400f radius...");
 
-        // 5) Find the Player Character
+        // Find the Player Character
         Ped playerPed = Game.Player.Character;
         if (playerPed == null || !playerPed.Exists())
         {
@@ -646,7 +646,7 @@ public partial class HitmanAI : GTA.Script
             return;
         }
 
-        // 6) Basic “ring” parameters
+        // Basic “ring” parameters
         Vector3 playerPos = playerPed.Position;
         float altitudeOffset = playerPos.Z + 100f;  // fly 100m above the player
         float circleRadius = 400f;                  // match 400m radius
@@ -654,7 +654,7 @@ public partial class HitmanAI : GTA.Script
         // The 400 radius and 30 speed are logged only. The mission below uses a radius of 600.
         float flightAngle = 0.0f;                   // not used with MISSION_CIRCLE
 
-        // 7) Use HELI_MISSION_CIRCLE
+        // Use HELI_MISSION_CIRCLE
         pilot.Task.StartHeliMission(
             hitmanHeli,
             playerPed,                             // Target the player
@@ -668,7 +668,7 @@ public partial class HitmanAI : GTA.Script
             HeliMissionFlags.None
         );
 
-        // 8) Log & update UI
+        // Log & update UI
         DebugMessageHelp("HELICOPTER CIRCLING PLAYER");
         Log("[CirclePlayerAfterHitmanExit] Helicopter is now circling the player at 400.");
     }
@@ -684,7 +684,7 @@ public partial class HitmanAI : GTA.Script
         );
 
         DebugMessageSub(debugText);
-        // Step 1: If the Helicopter is critically damaged or Pilot is dead, evacuate
+        // If the Helicopter is critically damaged or Pilot is dead, evacuate
         if (hitmanHeli.EngineHealth <= 400 || hitmanHeli.BodyHealth <= 400 || hitmanHeli.IsOnFire ||
             pilot == null || !pilot.Exists() || pilot.IsDead)
         {
@@ -696,7 +696,7 @@ public partial class HitmanAI : GTA.Script
             return;
         }
 
-        // Step 2: Ensure the helicopter and pilot exist
+        // Ensure the helicopter and pilot exist
         if (hitmanHeli == null || !hitmanHeli.Exists() || hitmanHeli.IsDead)
         {
             Log("[HITMAN] Cannot hover: Helicopter is invalid or destroyed.");
@@ -709,14 +709,14 @@ public partial class HitmanAI : GTA.Script
             return;
         }
 
-        // Step 3: Fetch Ground Height & Determine Hover Height
+        // Fetch Ground Height & Determine Hover Height
         Vector3 hoverPos = hitmanHeli.Position;
         float groundHeight = World.GetGroundHeight(hoverPos);
         // The hover height is taken from the ground under the heli's current spot. For example,
         // ground at 20 gives a hover at 35.
         float hoverHeight = groundHeight + 15f;  // Heli hovers 15m above the ground
 
-        // Step 4: Ensure hover area is safe
+        // Ensure hover area is safe
         if (!IsHoverAreaSafe(hitmanHeli.Position, hoverHeight))
         {
             Log("[HITMAN] Hovering aborted: Unsafe area detected.");
@@ -729,7 +729,7 @@ public partial class HitmanAI : GTA.Script
            $"~c~Pilot Exists: {pilot != null && pilot.Exists()}~n~" +
            $"~r~Pilot Dead: {pilot != null && pilot.IsDead}"
        );
-        // Step 5: Send the Heli to a stable hover position
+        // Send the Heli to a stable hover position
         Function.Call(Hash.TASK_HELI_MISSION,
             pilot, hitmanHeli, 0, 0,
             hoverPos.X, hoverPos.Y, hoverHeight,  // Fixed hover position (15m above ground)
@@ -746,14 +746,14 @@ public partial class HitmanAI : GTA.Script
     /// </summary>
     private bool IsHoverAreaSafe(Vector3 position, float hoverHeight)
     {
-        // Step 1: Check for buildings above (ceiling)
+        // Check for buildings above (ceiling)
         if (World.Raycast(position, position + new Vector3(0, 0, 100), IntersectFlags.Map, null).DidHit)
         {
             Log("[HITMAN] Hovering unsafe: Obstruction detected above.");
             return false;
         }
 
-        // Step 2: Check if there is ground support
+        // Check if there is ground support
         if (!World.Raycast(position, position + new Vector3(0, 0, -100), IntersectFlags.Map, null).DidHit)
         {
             Log("[HITMAN] Hovering unsafe: No solid ground detected below.");
