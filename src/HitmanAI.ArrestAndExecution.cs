@@ -24,8 +24,8 @@ public partial class HitmanAI : Script
         // Give hitman a heavy shotgun with max ammo
         WeaponHash executionWeapon = WeaponHash.HeavyShotgun;
         hitman.Weapons.Give(executionWeapon, 9999, true, true);
-        Function.Call(Hash.SET_PED_AMMO, hitman, (int)executionWeapon, 9999);
-        Function.Call(Hash.SET_PED_WEAPON_TINT_INDEX, hitman, (int)executionWeapon, 2); // Weapon tint index 2
+        Function.Call(Hash.SET_PED_AMMO, hitman, executionWeapon, 9999);
+        Function.Call(Hash.SET_PED_WEAPON_TINT_INDEX, hitman, executionWeapon, 2); // Weapon tint index 2
 
         // Aim at pedTarget's head
         Vector3 headPosition = pedTarget.Bones[Bone.SkelHead].Position;
@@ -45,7 +45,7 @@ public partial class HitmanAI : Script
         // Ensure pedTarget is dead
         Function.Call(Hash.APPLY_DAMAGE_TO_PED, pedTarget, 1000, true, 1, 1, true);
         Function.Call(Hash.SET_PED_SUFFERS_CRITICAL_HITS, pedTarget, true);
-        Function.Call(Hash.EXPLODE_PED_HEAD, pedTarget, (int)executionWeapon);
+        Function.Call(Hash.EXPLODE_PED_HEAD, pedTarget, executionWeapon);
     }
 
     private void HandsUp()

@@ -176,8 +176,8 @@ public partial class HitmanAI : Script
 
             // Calculate offset from helicopter
             Vector3 offset = new Vector3(
-                (float)Math.Cos((double)radians) * panRadius,
-                (float)Math.Sin((double)radians) * panRadius,
+                (float)Math.Cos(radians) * panRadius,
+                (float)Math.Sin(radians) * panRadius,
                 2.5f
             );
             
@@ -206,13 +206,13 @@ public partial class HitmanAI : Script
     if (hitman == null || !hitman.Exists()) return;
 
     // Give the hitman an assault rifle and bring it out
-    Function.Call(Hash.GIVE_WEAPON_TO_PED, hitman, (uint)WeaponHash.AssaultrifleMk2, 9999, true, true);
+    Function.Call(Hash.GIVE_WEAPON_TO_PED, hitman, WeaponHash.AssaultrifleMk2, 9999, true, true);
     Wait(100);
 
     hitman.Weapons.Select(WeaponHash.AssaultrifleMk2);
     Wait(100);
 
-    Function.Call(Hash.SET_CURRENT_PED_WEAPON, hitman, (uint)WeaponHash.AssaultrifleMk2, true);
+    Function.Call(Hash.SET_CURRENT_PED_WEAPON, hitman, WeaponHash.AssaultrifleMk2, true);
     Function.Call(Hash.TASK_SWAP_WEAPON, hitman, true);
     Wait(500);
 
@@ -225,14 +225,14 @@ public partial class HitmanAI : Script
     int startTime = Game.GameTime;
 
     // Select the Micro SMG when the hitman doesn't have it
-    if (!Function.Call<bool>(Hash.HAS_PED_GOT_WEAPON, hitman, (uint)WeaponHash.MicroSMG, false))
+    if (!Function.Call<bool>(Hash.HAS_PED_GOT_WEAPON, hitman, WeaponHash.MicroSMG, false))
     {
-        Function.Call(Hash.SET_CURRENT_PED_WEAPON, hitman, (uint)WeaponHash.MicroSMG, true);
+        Function.Call(Hash.SET_CURRENT_PED_WEAPON, hitman, WeaponHash.MicroSMG, true);
     }
 
-    if (!Function.Call<bool>(Hash.HAS_PED_GOT_WEAPON, hitman, (uint)WeaponHash.MicroSMG, false))
+    if (!Function.Call<bool>(Hash.HAS_PED_GOT_WEAPON, hitman, WeaponHash.MicroSMG, false))
     {
-        Function.Call(Hash.SET_CURRENT_PED_WEAPON, hitman, (uint)WeaponHash.MicroSMG, true);
+        Function.Call(Hash.SET_CURRENT_PED_WEAPON, hitman, WeaponHash.MicroSMG, true);
     }
 
     Scaleform scaleform = new Scaleform("mp_big_message_freemode");
@@ -630,10 +630,10 @@ public partial class HitmanAI : Script
         Log("[HITMAN] Equipping parachute...");
 
         // Give parachute and set it as gadget
-        Function.Call(Hash.GIVE_WEAPON_TO_PED, hitman, (uint)GTA.WeaponHash.Parachute, 1, false, true);
+        Function.Call(Hash.GIVE_WEAPON_TO_PED, hitman, WeaponHash.Parachute, 1, false, true);
         // Gives the parachute again and sets it as a gadget, because OpenParachute needs one
         // equipped.
-        Function.Call(Hash.SET_PED_GADGET, hitman, (uint)GTA.WeaponHash.Parachute, true);
+        Function.Call(Hash.SET_PED_GADGET, hitman, WeaponHash.Parachute, true);
 
         Log("[HITMAN] Parachute equipped!");
     }

@@ -23,7 +23,6 @@ public partial class HitmanAI : Script
         Log($"AIChopperTactics: Engaging target {pedTarget.Handle} at {pedTarget.Position}");
 
         bool isEngaging = true;
-        bool hasRappelled = false;
 				// Throttles the distance log: it starts at 0, so the first pass logs, then it is
 				// reset to 500 and drops by 100 per pass, logging every fifth pass.
 				int inVehTimer = 0;
@@ -97,7 +96,6 @@ public partial class HitmanAI : Script
                pilot != null && pilot.Exists() && !pilot.IsDead)
             {
                 Log("AIChopperTactics: Rappelling hitman.");
-                hasRappelled = true;
                 // hitmanDroppedOff is not set here, so unless the called method sets it, this
                 // branch can fire again on the next pass.
                 FindStreetFarFromTarget(pilot, hitmanHeli, pedTarget);
@@ -213,7 +211,7 @@ public partial class HitmanAI : Script
 	        if (hitman.Health > previousHealth || hitman.Armor > previousArmor)
 	        {
 	            Log($"[HITMAN] Healed +{hitman.Health - previousHealth} HP & Restored +{hitman.Armor - previousArmor} Armor. " +
-	                $"Current: {hitman.Health}/900 HP, {hitman.Armor}/100 Armor.");
+	                $"Current: {hitman.Health}/{maxHealth} HP, {hitman.Armor}/{maxArmor} Armor.");
 	        }
 	    }
 	}
@@ -274,7 +272,7 @@ public partial class HitmanAI : Script
 	        Log($"[HITMAN] Repaired +{hitmanHeli.EngineHealth - previousEngineHealth} Engine HP, " +
 	            $"+{hitmanHeli.BodyHealth - previousBodyHealth} Body HP, " +
 	            $"+{hitmanHeli.PetrolTankHealth - previousFuelHealth} Fuel HP. " +
-	            $"Current: {hitmanHeli.EngineHealth}/1000 Engine, {hitmanHeli.BodyHealth}/1000 Body, {hitmanHeli.PetrolTankHealth}/1000 Fuel.");
+	            $"Current: {hitmanHeli.EngineHealth}/{maxEngineHealth} Engine, {hitmanHeli.BodyHealth}/{maxBodyHealth} Body, {hitmanHeli.PetrolTankHealth}/{maxFuelHealth} Fuel.");
 	    }
 	}
 	

@@ -137,8 +137,6 @@ public partial class HitmanAI : Script
 
     private void DestroyAllVehicles()
     {
-        int destroyedCount = 0;
-
         // Get all vehicles in the world
         Vehicle[] allVehicles = World.GetAllVehicles();
 
@@ -152,7 +150,6 @@ public partial class HitmanAI : Script
                 vehicle.Explode();
                 Script.Wait(200);  // Prevents GTA V crash
                 vehicle.MarkAsNoLongerNeeded();
-                destroyedCount++;
             }
         }
 
@@ -161,8 +158,6 @@ public partial class HitmanAI : Script
 
     private void RemoveAllBlips()
     {
-        int removedBlips = 0;
-
         // Get all active blips on the map
         Blip[] blips = World.GetAllBlips();
 
@@ -176,7 +171,6 @@ public partial class HitmanAI : Script
             {
                 blip.Delete();
                 Script.Wait(100);
-                removedBlips++;
             }
         }
 
@@ -334,8 +328,8 @@ public partial class HitmanAI : Script
         playerPed.Weapons.Give(WeaponHash.Parachute, 1, true, true);
 
         // Give Player Fire Extinguisher & Jerry Can
-        Function.Call(Hash.GIVE_WEAPON_TO_PED, playerPed, (int)WeaponHash.FireExtinguisher, 9999, true, true);
-        Function.Call(Hash.GIVE_WEAPON_TO_PED, playerPed, (int)WeaponHash.PetrolCan, 9999, true, true);
+        Function.Call(Hash.GIVE_WEAPON_TO_PED, playerPed, WeaponHash.FireExtinguisher, 9999, true, true);
+        Function.Call(Hash.GIVE_WEAPON_TO_PED, playerPed, WeaponHash.PetrolCan, 9999, true, true);
 
 
         // Full Body Armor & Invincibility
@@ -423,7 +417,7 @@ public partial class HitmanAI : Script
 
 
         }
-        catch (Exception e)
+        catch (Exception)
         {
             return 500; // Small damage (fallback)
         }
@@ -540,7 +534,7 @@ public partial class HitmanAI : Script
         else
         {
             // The player is switched to unarmed before the on-foot phone animation plays.
-            Function.Call(Hash.SET_CURRENT_PED_WEAPON, Game.Player.Character, (uint)WeaponHash.Unarmed, true);
+            Function.Call(Hash.SET_CURRENT_PED_WEAPON, Game.Player.Character, WeaponHash.Unarmed, true);
             Function.Call((Hash)0xBD2A8EC3AF4DE7DB, Game.Player.Character, true);
 
             Function.Call(Hash.REQUEST_ANIM_DICT, "cellphone@str");
@@ -707,7 +701,7 @@ public partial class HitmanAI : Script
         float heading = player.Heading;
 
         // Spawn the hitman
-        hitman = World.CreatePed((Model)(PedHash)0xF161D212, spawnPosition, heading);
+        hitman = World.CreatePed((PedHash)0xF161D212, spawnPosition, heading);
 
         AddHitmanBlipDebug();
 

@@ -338,7 +338,6 @@ public partial class HitmanAI : Script
         // Define parameters for smoke deployment
         const int dropCount = 8; // More targeted spread
         const float dropSpacing = 5.0f; // Tighter spacing for density
-        List<Vector3> smokeSpots = new List<Vector3>();
         List<Blip> smokeBlips = new List<Blip>();
 
         for (int i = 0; i < dropCount; i++)
@@ -364,7 +363,6 @@ public partial class HitmanAI : Script
                 0, true, WeaponHash.SmokeGrenade,
                 pilot, true, false, 1000.0f);
 
-            smokeSpots.Add(groundPosition);
             Wait(500);
         }
 
@@ -424,8 +422,6 @@ public partial class HitmanAI : Script
 
         // **Key Visibility Enhancements**
         const int bombCount = 15; // Higher number for max obstruction
-        const float bombSpacing = 1.5f; // Extremely tight cluster
-        List<Vector3> bombPositions = new List<Vector3>();
 
         for (int i = 0; i < bombCount; i++)
         {
@@ -442,7 +438,6 @@ public partial class HitmanAI : Script
                 0, true, WeaponHash.SmokeGrenade,
                 pilot, true, false, 1000.0f);
 
-            bombPositions.Add(groundPosition);
             Wait(200);
         }
 

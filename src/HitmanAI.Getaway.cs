@@ -291,7 +291,6 @@ public partial class HitmanAI : Script
         Vehicle foundVehicle = null;
         float searchRadius = 300f;
         float maxRadius = 500f;
-        float offRoadThreshold = 44f;
         int searchAttempts = 0;
 
         // If the two peds stand at the same point the direction has zero length, and the
@@ -469,7 +468,7 @@ public partial class HitmanAI : Script
         Function.Call(Hash.SET_PED_COMBAT_ABILITY, hitman, 0);
         Function.Call(Hash.SET_PED_COMBAT_RANGE, hitman, 0);
         // Going unarmed stops any weapon-based combat reaction from pulling him back in.
-        Function.Call(Hash.SET_CURRENT_PED_WEAPON, hitman, (uint)WeaponHash.Unarmed, true);
+        Function.Call(Hash.SET_CURRENT_PED_WEAPON, hitman, WeaponHash.Unarmed, true);
         Function.Call(Hash.SET_BLOCKING_OF_NON_TEMPORARY_EVENTS, hitman, true);
         
         hitman.Task.ReactAndFlee(pedTarget);
@@ -499,8 +498,6 @@ public partial class HitmanAI : Script
         while (hitman.Exists() && !hitman.IsDead && !hitModeComplete)
         {
             float distanceFromTarget = hitman.Position.DistanceTo(pedTarget.Position);
-            // The line-of-sight value is worked out on every pass, but no branch reads it.
-            bool targetHasLineOfSight = Function.Call<bool>(Hash.HAS_ENTITY_CLEAR_LOS_TO_ENTITY, pedTarget, hitman, 17);
 
             // Reaching 20 m from the target counts as an escape.
             if (distanceFromTarget >= 20.0f)

@@ -607,8 +607,7 @@ public partial class HitmanAI : GTA.Script
     }
 
     /// <summary>
-    /// This uses the mission circle, with its own speed and radius values. The local fields below
-    /// are not passed to it.
+    /// This uses the mission circle, with its own speed and radius values.
     /// </summary>
     private void CirclePlayerAfterHitmanExit()
     {
@@ -646,14 +645,7 @@ public partial class HitmanAI : GTA.Script
             return;
         }
 
-        // Basic “ring” parameters
-        Vector3 playerPos = playerPed.Position;
-        float altitudeOffset = playerPos.Z + 100f;  // fly 100m above the player
-        float circleRadius = 400f;                  // match 400m radius
-        float approachSpeed = 30f;                  // cruising speed
-        // The 400 radius and 30 speed are logged only. The mission below uses a radius of 600.
-        float flightAngle = 0.0f;                   // not used with MISSION_CIRCLE
-
+        // The 400 radius is only logged. The mission below uses a radius of 600.
         // Use HELI_MISSION_CIRCLE
         pilot.Task.StartHeliMission(
             hitmanHeli,
@@ -674,7 +666,6 @@ public partial class HitmanAI : GTA.Script
     }
     private void HelicopterHoverInPlace()
     {
-        string debugText = "~r~[HITMAN] Heli Status ";
         DebugMessageSub(
             $"~y~Engine Health: {hitmanHeli.EngineHealth}~n~" +
             $"~o~Body Health: {hitmanHeli.BodyHealth}~n~" +
@@ -683,7 +674,7 @@ public partial class HitmanAI : GTA.Script
             $"~r~Pilot Dead: {pilot != null && pilot.IsDead}"
         );
 
-        DebugMessageSub(debugText);
+        DebugMessageSub("~r~[HITMAN] Heli Status ");
         // If the Helicopter is critically damaged or Pilot is dead, evacuate
         if (hitmanHeli.EngineHealth <= 400 || hitmanHeli.BodyHealth <= 400 || hitmanHeli.IsOnFire ||
             pilot == null || !pilot.Exists() || pilot.IsDead)

@@ -141,10 +141,9 @@ public class PedCinematic : Script
 
         // Each call, one a tick, moves the camera one step. The zoom is timed from the start of
         // the cinematic, so it runs once over 5 s and then holds.
-        int startTime = trackingStartTime;
 
         // Smooth transition of camera distance and zoom over 5 seconds
-        if (Game.GameTime - startTime < zoomDuration)
+        if (Game.GameTime - trackingStartTime < zoomDuration)
         {
             // If the ped is gone, the camera is left where it is.
             if (currentTarget == null || !currentTarget.Exists()) // Stop if the ped no longer exists
@@ -153,7 +152,7 @@ public class PedCinematic : Script
             }
 
             // Calculate the time progress (0 to 1 over 5 seconds)
-            float t = (float)(Game.GameTime - startTime) / zoomDuration;
+            float t = (float)(Game.GameTime - trackingStartTime) / zoomDuration;
 
             // Linearly interpolate camera distance and zoom over time
             float currentDistance = initialDistance + (finalDistance - initialDistance) * t;
