@@ -91,7 +91,7 @@ public partial class HitmanAI : Script
         player.IsPersistent = true;
         if (hitman == null || !hitman.Exists()) return;
 
-        // Order matters: the approach shot creates nextCam, and the side view reuses that same
+        // Order matters: the approach shot creates introCam, and the side view reuses that same
         // camera without creating one.
         SetCinematicCameraApproach(hitman, hitmanHeli);
         Wait(100);
@@ -118,11 +118,11 @@ public partial class HitmanAI : Script
 
         // Create camera and start it at player position
         int camHandle = Function.Call<int>(Hash.CREATE_CAM, "DEFAULT_SCRIPTED_CAMERA", true);
-        nextCam = new Camera(camHandle);
-        nextCam.Position = playerPosition;
+        introCam = new Camera(camHandle);
+        introCam.Position = playerPosition;
 
         // Activate and render the new camera
-        Function.Call(Hash.SET_CAM_ACTIVE, nextCam.Handle, true);
+        Function.Call(Hash.SET_CAM_ACTIVE, introCam.Handle, true);
         Function.Call(Hash.RENDER_SCRIPT_CAMS, true, false, 0, true, false, 0);
 
         // Initial view from player position for quick transition - don't make player invisible for a quicker cut
@@ -131,7 +131,7 @@ public partial class HitmanAI : Script
         // is left visible during this window so the cut away from the player looks quick.
         while (Game.GameTime - startTime < 1000) {
             // Quick transition from player to helicopter
-            if (Function.Call<bool>(Hash.IS_CAM_INTERPOLATING, nextCam.Handle)) {
+            if (Function.Call<bool>(Hash.IS_CAM_INTERPOLATING, introCam.Handle)) {
                 break;
             }
             Script.Yield();
@@ -152,8 +152,8 @@ public partial class HitmanAI : Script
             // lerp never overshoots the target.
             float progress = (float)(Game.GameTime - startTime) / duration;
             Vector3 camPosition = Vector3.Lerp(playerPosition, straightPosition, progress);
-            nextCam.Position = camPosition;
-            nextCam.PointAt(hitman.Position + new Vector3(0f, 0f, 1.5f));
+            introCam.Position = camPosition;
+            introCam.PointAt(hitman.Position + new Vector3(0f, 0f, 1.5f));
             if (camPosition.DistanceTo(hitmanHeli.Position) < 100f) {
                 break;
             }
@@ -184,8 +184,8 @@ public partial class HitmanAI : Script
             Vector3 panCamPosition = center + offset;
             // Easing 10% toward the orbit point each frame smooths the jump from where Phase 1
             // stopped onto the circle instead of snapping.
-            nextCam.Position = Vector3.Lerp(nextCam.Position, panCamPosition, 0.1f);
-            nextCam.PointAt(hitman.Position + new Vector3(0f, 0f, 1.5f));
+            introCam.Position = Vector3.Lerp(introCam.Position, panCamPosition, 0.1f);
+            introCam.PointAt(hitman.Position + new Vector3(0f, 0f, 1.5f));
             // Two degrees per frame is tied to frame rate: at 60 fps one full circle takes about 3
             // seconds, so the 2000 ms default shows about two thirds of a turn.
             panAngle += 2f;
@@ -199,7 +199,7 @@ public partial class HitmanAI : Script
     }
 
    /// <summary>
-   /// Needs nextCam to exist already; it sets nextCam.Position without creating a camera.
+   /// Needs introCam to exist already; it sets introCam.Position without creating a camera.
    /// </summary>
    private void SetCinematicCameraSideViewWithZoom(Ped hitman, int duration = 6000, bool leftSide = true)
 {
@@ -255,9 +255,9 @@ public partial class HitmanAI : Script
         float zoomSide = leftSide ? -currentRadius : currentRadius;
         Vector3 zoomPosition = hitman.Position + hitman.RightVector * zoomSide + new Vector3(0f, 0f, 2f);
 
-        nextCam.Position = zoomPosition;
-        nextCam.PointAt(hitman.Position + new Vector3(0f, 0f, 1f)); // aim at hitman chest
-        Function.Call(Hash.SET_CAM_FOV, nextCam.Handle, fov);
+        introCam.Position = zoomPosition;
+        introCam.PointAt(hitman.Position + new Vector3(0f, 0f, 1f)); // aim at hitman chest
+        Function.Call(Hash.SET_CAM_FOV, introCam.Handle, fov);
         // The shard message is drawn only for the first 3 s; Render2D has to be called every frame
         // to stay visible.
         if (Game.GameTime - startTime < 3000) {
@@ -322,14 +322,14 @@ public partial class HitmanAI : Script
             bulletCam = null;
         }
 
-        if (nextCam != null)
+        if (introCam != null)
         {
-            if (nextCam.Exists())
+            if (introCam.Exists())
             {
-                Function.Call(Hash.SET_CAM_ACTIVE, nextCam.Handle, false);
-                nextCam.Delete();
+                Function.Call(Hash.SET_CAM_ACTIVE, introCam.Handle, false);
+                introCam.Delete();
             }
-            nextCam = null;
+            introCam = null;
         }
 
         Function.Call(Hash.SET_ENTITY_VISIBLE, Game.Player.Character, true, 0);

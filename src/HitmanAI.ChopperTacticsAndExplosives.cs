@@ -25,7 +25,7 @@ public partial class HitmanAI : Script
         bool isEngaging = true;
 				// Throttles the distance log: it starts at 0, so the first pass logs, then it is
 				// reset to 500 and drops by 100 per pass, logging every fifth pass.
-				int inVehTimer = 0;
+				int distanceLogTimer = 0;
 
         // Existence is rechecked every pass because any entity can be deleted by the game during
         // the Wait at the bottom of the loop.
@@ -40,12 +40,12 @@ public partial class HitmanAI : Script
             Vector3 targetPosition = pedTarget.Position;
             Vector3 heliPosition = hitmanHeli.Position;
             float distanceToTarget = heliPosition.DistanceTo(targetPosition);
-            if (inVehTimer <= 0) 
+            if (distanceLogTimer <= 0) 
             {
               Log($"AIChopperTactics: Distance to target: {distanceToTarget} meters");	
-              inVehTimer = 500;
+              distanceLogTimer = 500;
             }
-            inVehTimer -= 100;
+            distanceLogTimer -= 100;
 
 						// if pedTarget is in vehicle, chase target
             if (pedTarget.Exists() && !pedTarget.IsDead && pedTarget.IsInVehicle() &&
@@ -142,7 +142,7 @@ public partial class HitmanAI : Script
     }
 
 
-	void StartHeliMission(Ped pilot, Vehicle heli, Ped target, int missionFlag, float maxSpeed, float landingRadius, float desiredAltitude, bool alignPilotSide, Vector3 forcedPosition)
+	void StartHeliMission(Ped pilot, Vehicle heli, Ped target, int missionType, float maxSpeed, float landingRadius, float desiredAltitude, bool alignPilotSide, Vector3 forcedPosition)
 	{
 	    if (!pilot.Exists() || !heli.Exists() || !target.Exists()) return;
 
@@ -159,11 +159,11 @@ public partial class HitmanAI : Script
 	    // Ensure target altitude is maintained
 	    Function.Call(Hash.TASK_HELI_MISSION,
 	        pilot.Handle, heli.Handle, 0, target.Handle, targetPos.X, targetPos.Y, targetPos.Z,
-	        missionFlag, maxSpeed, landingRadius, calculatedHeading, -1, (int)desiredAltitude, -1.0f, 0);
+	        missionType, maxSpeed, landingRadius, calculatedHeading, -1, (int)desiredAltitude, -1.0f, 0);
 	}
 	
 	 
-	void StartHeliMission(Ped pilot, Vehicle heli, Ped target, int missionFlag, float maxSpeed, float landingRadius, float desiredAltitude, bool alignPilotSide)
+	void StartHeliMission(Ped pilot, Vehicle heli, Ped target, int missionType, float maxSpeed, float landingRadius, float desiredAltitude, bool alignPilotSide)
 	{
 	    if (!pilot.Exists() || !heli.Exists() || !target.Exists()) return;
 
@@ -176,7 +176,7 @@ public partial class HitmanAI : Script
 
 	    Function.Call(Hash.TASK_HELI_MISSION,
 	        pilot.Handle, heli.Handle, 0, target.Handle, targetPos.X, targetPos.Y, targetPos.Z,
-	        missionFlag, maxSpeed, landingRadius, calculatedHeading, -1, (int)desiredAltitude, -1.0f, 0);
+	        missionType, maxSpeed, landingRadius, calculatedHeading, -1, (int)desiredAltitude, -1.0f, 0);
 	}
 
 

@@ -43,8 +43,8 @@ public partial class HitmanAI : Script
         if (accMax > 0) Function.Call(Hash.SET_PED_COMPONENT_VARIATION, ped, 8, random.Next(0, accMax), random.Next(0, 3), 0);
 
         // Set random top
-        int audioMax = Function.Call<int>(Hash.GET_NUMBER_OF_PED_DRAWABLE_VARIATIONS, ped, 11);
-        if (audioMax > 0) Function.Call(Hash.SET_PED_COMPONENT_VARIATION, ped, 11, random.Next(0, audioMax), random.Next(0, 5), 0);
+        int topMax = Function.Call<int>(Hash.GET_NUMBER_OF_PED_DRAWABLE_VARIATIONS, ped, 11);
+        if (topMax > 0) Function.Call(Hash.SET_PED_COMPONENT_VARIATION, ped, 11, random.Next(0, topMax), random.Next(0, 5), 0);
 
         // Set random props
         int propMax = Function.Call<int>(Hash.GET_NUMBER_OF_PED_PROP_DRAWABLE_VARIATIONS, ped, 0);
@@ -294,7 +294,7 @@ public partial class HitmanAI : Script
     /// <summary>
     /// This is also async with no await, so it blocks the caller for about 34 s of drops and waits.
     /// </summary>
-    private async void PoisonArea()
+    private async void SmokeArea()
     {
         Log("[SmokeArea] Initiating smoke screen deployment.");
 

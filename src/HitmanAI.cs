@@ -20,7 +20,7 @@ public partial class HitmanAI : Script
     private Blip hitmanBlip;
     private Ped cameraPed;
     private Camera cinematicCam;
-    private Camera nextCam;
+    private Camera introCam;
     private Camera bulletCam;
     
     private bool debugMode = false;
