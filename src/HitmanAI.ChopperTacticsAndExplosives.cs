@@ -611,10 +611,11 @@ public partial class HitmanAI : Script
         // **Method 2: Check all world props for StickyBomb model**
         if (bombPosition == Vector3.Zero)
         {
+            // A placed sticky bomb is a prop of the w_ex_pe model.
+            int stickyBombModelHash = new Model("w_ex_pe").Hash;
             foreach (Prop prop in World.GetAllProps())
             {
-                // A placed sticky bomb is a prop of the w_ex_pe model.
-                if (prop.Model.Hash == new Model("w_ex_pe").Hash && prop.Position.DistanceTo(hitman.Position) < 30f)
+                if (prop.Model.Hash == stickyBombModelHash && prop.Position.DistanceTo(hitman.Position) < 30f)
                 {
                     bombPosition = prop.Position;
                     AddMarker(bombPosition, BlipSprite.Standard, BlipColor.Red, "World Prop Sticky Bomb");
